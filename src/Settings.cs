@@ -107,7 +107,7 @@ namespace Prefs
             }
         }
 
-        public static void RetrievePresetCollections(StringCollection focus, StringCollection aperture)
+        public static void RetrievePresetCollections(out StringCollection focus, out StringCollection aperture)
         {
             focus = null;
             aperture = null;
