@@ -168,9 +168,10 @@ namespace Prefs
                 return false;
             for (int i = 0; i < dist_stops.Count; i++)
             {
-                // Matching is by prefix, so the first entry whose text begins with lens_name
-                // counts as that lens's entry. Entries keep the order in which they were added.
-                if (dist_stops[i].StartsWith(lens_name))
+                // The first entry whose text begins with lens_name and the ';' that starts the
+                // parameters counts as that lens's entry, so a lens whose name only begins another
+                // lens's name does not match it. Entries keep the order in which they were added.
+                if (dist_stops[i].StartsWith(lens_name + ";"))
                     return true;
             }
             return false;
@@ -183,11 +184,11 @@ namespace Prefs
             {
                 for (int i = 0; i < focus_presets.Count; i++)
                 {
-                    if (focus_presets[i].StartsWith(lens_name))
+                    if (focus_presets[i].StartsWith(lens_name + ";"))
                     {
-                        // Replaces the first entry whose text begins with lens_name, so each lens
-                        // keeps one focus preset. The change stays in memory until WriteSettings
-                        // saves it.
+                        // Replaces the first entry whose text begins with lens_name and ';', so each
+                        // lens keeps one focus preset. The change stays in memory until
+                        // WriteSettings saves it.
                         Properties.Settings.Default.FocusPresets[i] = lens_name + parms_string;
                         return;
                     }
@@ -207,10 +208,10 @@ namespace Prefs
             {
                 for (int i=0; i<ap_presets.Count; i++)
                 {
-                    if (ap_presets[i].StartsWith(lens_name))
+                    if (ap_presets[i].StartsWith(lens_name + ";"))
                     {
-                        // Replaces the first entry whose text begins with lens_name, so each lens
-                        // keeps one aperture preset. The change stays in memory until
+                        // Replaces the first entry whose text begins with lens_name and ';', so each
+                        // lens keeps one aperture preset. The change stays in memory until
                         // WriteSettings saves it.
                         Properties.Settings.Default.AperturePresets[i] = lens_name + parms_string;
                         return;
@@ -233,7 +234,7 @@ namespace Prefs
             {
                 for (int i = 0; i < dist_stops.Count; i++)
                 {
-                    if (dist_stops[i].StartsWith(lens_name))
+                    if (dist_stops[i].StartsWith(lens_name + ";"))
                     {
                         Properties.Settings.Default.DistanceStops[i] = lens_name + parms_string;
                         return;
@@ -260,7 +261,7 @@ namespace Prefs
                 StringCollection dist_stops = Properties.Settings.Default.DistanceStops;
                 for (int i = 0; i < dist_stops.Count; i++)
                 {
-                    if (dist_stops[i].StartsWith(lens_name))
+                    if (dist_stops[i].StartsWith(lens_name + ";"))
                     {
                         // The stored entry is the lens name followed directly by its parameters
                         // with no separator, so stripping the name's length returns only the

@@ -123,7 +123,7 @@ namespace Prefs.Tests
         }
 
         [Fact]
-        public void LensEntryIsFoundByPrefixAndReplaced()
+        public void LensEntryIsFoundByNameAndReplaced()
         {
             string lens = System.Guid.NewGuid().ToString();
             Settings.StoreLensParms(lens, ";1");
@@ -132,6 +132,16 @@ namespace Prefs.Tests
             Settings.StoreFocusPreset(lens, ";F2");
             Settings.StoreAperturePreset(lens, ";A1");
             Settings.StoreAperturePreset(lens, ";A2");
+
+            // A lens whose name begins the other's has an entry of its own.
+            string shorter = lens.Substring(0, 8);
+            string parms = null;
+            Assert.False(Settings.AreLensParmsStored(shorter));
+            Settings.StoreLensParms(shorter, ";9");
+            Settings.StoreFocusPreset(shorter, ";F9");
+            Settings.StoreAperturePreset(shorter, ";A9");
+            Assert.True(Settings.RetrieveLensParms(shorter, ref parms));
+            Assert.Equal(";9", parms);
 
             Assert.Equal(new[] { lens + ";2" }, EntriesOf(lens, Settings.RetrieveDistanceStopsCollection()));
             Assert.Equal(new[] { lens + ";F2" }, EntriesOf(lens, Settings.RetrieveFocusPresetsCollection()));
